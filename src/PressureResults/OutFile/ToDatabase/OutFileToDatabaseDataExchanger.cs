@@ -14,6 +14,8 @@ using System.Transactions;
 
 namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
 {
+	using Support = Syrofen.Support;
+
 	/// <summary>
 	/// Exchanger for water distribution model results data from an out file to a database.
 	/// </summary>
@@ -485,7 +487,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
 			flSuppliedField.WorkingUnitIndex = UnitConversionManager.Current.UnitIndexFor(PresentationUnits.GetDisplayUnitFor(((IDomainField)flSuppliedField).FieldType.NumericFormatterName));
 			uploadRow["FlowSupplied"] = (double)((IField)flSuppliedField).GetValue(((IModelingElement)ActiveScenario).Id);
 
-			IUnitizedField flDemandedField = (IUnitizedField)scenarioManager.ResultField("HmiScenarioResultRecord_SummaryFlowDemanded ");
+			IUnitizedField flDemandedField = (IUnitizedField)scenarioManager.ResultField("HmiScenarioResultRecord_SummaryFlowDemanded");
 			flDemandedField.WorkingUnitIndex = UnitConversionManager.Current.UnitIndexFor(PresentationUnits.GetDisplayUnitFor(((IDomainField)flDemandedField).FieldType.NumericFormatterName));
 			uploadRow["FlowDemanded"] = (double)((IField)flDemandedField).GetValue(((IModelingElement)ActiveScenario).Id);
 

@@ -68,20 +68,20 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
 
 
         /// <summary>
-        /// fieldParameter2 must be string.Empty, not null, to select the one-argument input-field
-        /// lookup. When addUnitsRow is true, outputDataSet must contain a Units table.
+        /// fieldCategoryName must be string.Empty, not null, to select the one-argument input-field
+        /// lookup. When wantsUploadProcessing is true, outputDataSet must contain a Units table.
         /// </summary>
         public SourceFieldManager( IDomainDataSet domainDataSet, 
                                    IDomainElementType  elementType,
                                    HmIDCollection  elementIDs, 
-                                   Boolean  isResult, 
-                                   Boolean  isUnitized, 
-                                   String   fieldParameter1, 
-                                   String   fieldParameter2,
-                                   Boolean  addUnitsRow = false,
+                                   Boolean  isResultField, 
+                                   Boolean  unitized, 
+                                   String   fieldName, 
+                                   String   fieldCategoryName,
+                                   Boolean  wantsUploadProcessing = false,
                                    Int64    uploadID = -1, 
-                                   string   tableName = "",
-                                   string   columnName = "",  
+                                   string   targetTableName = "",
+                                   string   targetColumn = "",  
                                    DataSet  outputDataSet = null)
         {
             DomainDataSet       = domainDataSet;
@@ -95,13 +95,13 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
             FieldElementType    = elementType;
             // The field has to be set before AddUnitsRow, because the unit is taken from the
             // field's formatter.
-            SetField(elementType, isResult, isUnitized, fieldParameter1, fieldParameter2);
+            SetField(elementType, isResultField, unitized, fieldName, fieldCategoryName);
             
             ElementIds          = elementIDs;
 
-            if (addUnitsRow)
+            if (wantsUploadProcessing)
             {
-                AddUnitsRow(uploadID, tableName, columnName, outputDataSet);
+                AddUnitsRow(uploadID, targetTableName, targetColumn, outputDataSet);
             }
         }
         
