@@ -337,14 +337,13 @@ namespace Syrofen.Framework.Manager
                 case "NodePressure": return node ? reader.GetPressure(id, time) : double.NaN;
                 case "NodeHead": return node ? reader.GetHydraulicGrade(id, time) : double.NaN;
                 case "NodeDemand": return node ? reader.GetDemand(id, time) : double.NaN;
-                case "NodeQuality": return node ? reader.GetWaterQuality(id, time) : double.NaN;
+                case "Quality": return node ? reader.GetWaterQuality(id, time) : link ? reader.GetAverageWaterQuality(id, time) : double.NaN;
                 case "TankLevel": return node ? reader.GetHydraulicGrade(id, time) - reader.GetElevationForNode(id) : double.NaN;
                 case "TankPercentFull": return node ? PercentFull(reader, id, time) : double.NaN;
                 case "LinkFlow": return link ? reader.GetFlow(id, time) : double.NaN;
                 case "LinkVelocity": return link ? reader.GetVelocity(id, time) : double.NaN;
                 case "LinkHeadloss": return link ? reader.GetHeadloss(id, time) : double.NaN;
                 case "LinkSetting": return link ? reader.GetSetting(id, time) : double.NaN;
-                case "LinkQuality": return link ? reader.GetAverageWaterQuality(id, time) : double.NaN;
                 case "PumpHead": return link ? reader.GetHydraulicGrade(reader.GetTailNodeID(id), time) - reader.GetHydraulicGrade(reader.GetHeadNodeID(id), time) : double.NaN;
                 case "PumpStatus": return link ? (object)PumpStatus(reader.GetStatus(id, time)) : double.NaN;
                 case "ValveStatus": return link ? (object)ValveStatus(reader.GetStatus(id, time)) : double.NaN;

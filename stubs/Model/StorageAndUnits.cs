@@ -119,6 +119,9 @@ namespace Syrofen.Support.Units
             new Unit { Name = "m/s", Dimension = "velocity", ToBase = 1.0 },
             new Unit { Name = "mg/L", Dimension = "concentration", ToBase = 1.0 },
             new Unit { Name = "%", Dimension = "percent", ToBase = 1.0 },
+            new Unit { Name = "ft/1000ft", Dimension = "gradient", ToBase = 0.001 },
+            new Unit { Name = "m/km", Dimension = "gradient", ToBase = 0.001 },
+            new Unit { Name = "Unitless", Dimension = "none", ToBase = 1.0 },
         };
 
         public static UnitConversionManager Current

@@ -9,6 +9,12 @@ namespace System.Data.SqlClient
 {
     public sealed class SqlConnection : IDisposable
     {
+        static SqlConnection()
+        {
+            // SQL Server stores DateTime.MinValue as a date; Npgsql would write -infinity.
+            AppContext.SetSwitch("Npgsql.DisableDateTimeInfinityConversions", true);
+        }
+
         public SqlConnection(string connectionString)
         {
             Inner = new NpgsqlConnection(connectionString);

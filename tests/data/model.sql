@@ -1,0 +1,130 @@
+-- The test model of network.inp (same IDs; 13 is a hydrant here, 8 and 9 are of the two pump
+-- types, and it adds isolation valve 30, zone 40 and pump station 41), in the layout the model
+-- stand-in reads. The tests turn it into model.wtg.sqlite.
+CREATE TABLE ElementTypes (TypeID INTEGER PRIMARY KEY, Label TEXT NOT NULL);
+CREATE TABLE Elements (ElementID INTEGER PRIMARY KEY, TypeID INTEGER NOT NULL, Label TEXT);
+CREATE TABLE Scenarios (ScenarioID INTEGER PRIMARY KEY, Label TEXT, Notes TEXT, CalculationOptionsID INTEGER);
+CREATE TABLE Fields (FieldName TEXT PRIMARY KEY, DataType TEXT NOT NULL, Formatter TEXT, StorageUnit TEXT, ResultSource TEXT);
+CREATE TABLE FieldValues (FieldName TEXT NOT NULL, ID INTEGER NOT NULL, Value, PRIMARY KEY (FieldName, ID));
+
+INSERT INTO ElementTypes VALUES (1, 'Pipe'), (2, 'Junction'), (3, 'Hydrant'), (4, 'Tank'), (5, 'Reservoir'),
+  (6, 'PRV'), (7, 'FCV'), (8, 'TCV'), (9, 'PBV'), (10, 'PSV'), (11, 'GPV'), (12, 'Standard Pump'),
+  (13, 'Constant Power Pump'), (14, 'Isolation Valve'), (15, 'Zone'), (16, 'Pump Station');
+
+INSERT INTO Elements VALUES (10, 2, 'J-10'), (11, 2, 'J-11'), (12, 2, 'J-12'), (13, 3, 'H-13'), (2, 4, 'T-2'),
+  (1, 5, 'R-1'), (7, 6, 'PRV-7'), (8, 12, 'PMP-8'), (9, 13, 'PMP-9'), (30, 14, 'IV-30'),
+  (20, 1, 'P-20'), (21, 1, 'P-21'), (22, 1, 'P-22'), (23, 1, 'P-23'), (40, 15, 'Zone North'), (41, 16, 'Station A');
+
+INSERT INTO Scenarios VALUES (1, 'Base', 'Average day, age run', 100);
+
+INSERT INTO Fields VALUES
+  ('Notes', 'string', NULL, NULL, NULL),
+  ('GISIDs', 'string', NULL, NULL, NULL),
+  ('HMIActiveTopologyIsActive', 'bool', NULL, NULL, NULL),
+  ('Physical_Zone', 'int', NULL, NULL, NULL),
+  ('HMIGeometryXCoordinate', 'double', 'Coordinate', 'ft', NULL),
+  ('HMIGeometryYCoordinate', 'double', 'Coordinate', 'ft', NULL),
+  ('Physical_NodeElevation', 'double', 'Elevation', 'ft', NULL),
+  ('Physical_TankBaseElevation', 'double', 'Elevation', 'ft', NULL),
+  ('IdahoConventionalTankResults_CalculatedActiveTankVolume', 'double', 'Volume', 'gal', NULL),
+  ('OperatingRangeType', 'int', NULL, NULL, NULL),
+  ('Physical_UseLowAlarm', 'bool', NULL, NULL, NULL),
+  ('Physical_UseHighAlarm', 'bool', NULL, NULL, NULL),
+  ('Physical_TankMinimumElevation', 'double', 'Elevation', 'ft', NULL),
+  ('Physical_TankMaximumElevation', 'double', 'Elevation', 'ft', NULL),
+  ('Physical_TankLowAlarmElevation', 'double', 'Elevation', 'ft', NULL),
+  ('Physical_TankAlarmElevation', 'double', 'Elevation', 'ft', NULL),
+  ('Physical_TankMinimumLevel', 'double', 'Level', 'ft', NULL),
+  ('Physical_TankMaximumLevel', 'double', 'Level', 'ft', NULL),
+  ('Physical_TankLowAlarmLevel', 'double', 'Level', 'ft', NULL),
+  ('Physical_TankAlarmLevel', 'double', 'Level', 'ft', NULL),
+  ('HMITopologyDownstreamLinkID', 'int', NULL, NULL, NULL),
+  ('Physical_PumpStation', 'int', NULL, NULL, NULL),
+  ('Physical_IsVariableSpeedPump', 'bool', NULL, NULL, NULL),
+  ('Physical_ValveDiameter', 'double', 'Diameter', 'in', NULL),
+  ('HMITopologyReferenceNodeLinkID', 'int', NULL, NULL, NULL),
+  ('IsolationValveInitialSetting', 'int', NULL, NULL, NULL),
+  ('IdahoPipeLengthResults_PipeUnifiedLength', 'double', 'Length', 'ft', NULL),
+  ('Physical_PipeDiameter', 'double', 'Diameter', 'in', NULL),
+  ('IdahoMinorLossData_UnifiedMinorLossCoefficient', 'double', 'Unitless', 'Unitless', NULL),
+  ('HMITopologyStartNodeID', 'int', NULL, NULL, NULL),
+  ('HMITopologyStopNodeID', 'int', NULL, NULL, NULL),
+  ('Physical_HazenWilliamsC', 'double', NULL, NULL, NULL),
+  ('IdahoPressureNodeResults_NodePressure', 'double', 'Pressure', 'psi', 'NodePressure'),
+  ('IdahoNodeResults_NodeHgl', 'double', 'HydraulicGrade', 'ft', 'NodeHead'),
+  ('IdahoDemandNodeResults_NodeDemand', 'double', 'Flow', 'gpm', 'NodeDemand'),
+  ('IdahoWaterQualityResults_CalculatedAge', 'double', 'Age', 'hours', 'Quality'),
+  ('IdahoWaterQualityResults_CalculatedConcentration', 'double', 'Concentration', 'mg/L', 'Quality'),
+  ('IdahoWaterQualityResults_CalculatedTrace', 'double', 'Percent', '%', 'Quality'),
+  ('IdahoConventionalTankResults_CalculatedTankLevel', 'double', 'Level', 'ft', 'TankLevel'),
+  ('IdahoConventionalTankResults_CalculatedPercentFull', 'double', NULL, NULL, 'TankPercentFull'),
+  ('IdahoPumpResults_ResultDischarge', 'double', 'Flow', 'gpm', 'LinkFlow'),
+  ('IdahoPumpResults_ResultPumpHead', 'double', 'Head', 'ft', 'PumpHead'),
+  ('IdahoPumpResults_ResultRelativeSpeed', 'double', 'Unitless', 'Unitless', 'LinkSetting'),
+  ('PumpResultControlStatus', 'int', NULL, NULL, 'PumpStatus'),
+  ('IdahoValveResults_ValveDischarge', 'double', 'Flow', 'gpm', 'LinkFlow'),
+  ('IdahoValveResults_ValveHeadloss', 'double', 'Headloss', 'ft', 'LinkHeadloss'),
+  ('IdahoValveResults_ValveVelocity', 'double', 'Velocity', 'ft/s', 'LinkVelocity'),
+  ('ValveResultControlStatus', 'int', NULL, NULL, 'ValveStatus'),
+  ('IdahoPipeResults_PipeDischarge', 'double', 'Flow', 'gpm', 'LinkFlow'),
+  ('IdahoPipeResults_PipeHeadlossGradient', 'double', 'HeadlossGradient', 'ft/1000ft', 'LinkHeadloss'),
+  ('IdahoPipeResults_PipeVelocity', 'double', 'Velocity', 'ft/s', 'LinkVelocity'),
+  ('CalculationType', 'int', NULL, NULL, NULL),
+  ('OverrideReportingTimeStep', 'int', NULL, NULL, NULL),
+  ('EpsType_HydraulicTimeStep', 'double', 'Time', 'hours', NULL),
+  ('FrictionMethod', 'int', NULL, NULL, NULL),
+  ('EpaSummaryStatus', 'int', NULL, NULL, NULL),
+  ('HmiScenarioResultRecord_SummaryIsBalanced', 'bool', NULL, NULL, NULL),
+  ('HmiScenarioResultRecord_SummaryFlowSupplied', 'double', 'Flow', 'gpm', NULL),
+  ('HmiScenarioResultRecord_SummaryFlowDemanded', 'double', 'Flow', 'gpm', NULL),
+  ('HmiScenarioResultRecord_SummaryFlowStored', 'double', 'Flow', 'gpm', NULL);
+
+-- Element fields.
+INSERT INTO FieldValues VALUES
+  ('Notes', 10, 'corner of 1st and Main'), ('GISIDs', 10, 'GIS-0010'), ('GISIDs', 20, 'GIS-0020'),
+  ('HMIActiveTopologyIsActive', 10, 1), ('HMIActiveTopologyIsActive', 11, 1), ('HMIActiveTopologyIsActive', 12, 1),
+  ('HMIActiveTopologyIsActive', 13, 1), ('HMIActiveTopologyIsActive', 2, 1), ('HMIActiveTopologyIsActive', 1, 1),
+  ('HMIActiveTopologyIsActive', 7, 1), ('HMIActiveTopologyIsActive', 8, 1), ('HMIActiveTopologyIsActive', 9, 1),
+  ('HMIActiveTopologyIsActive', 30, 0), ('HMIActiveTopologyIsActive', 20, 1), ('HMIActiveTopologyIsActive', 21, 1),
+  ('HMIActiveTopologyIsActive', 22, 1), ('HMIActiveTopologyIsActive', 23, 1),
+  ('Physical_Zone', 10, 40), ('Physical_Zone', 11, 40), ('Physical_Zone', 12, 40), ('Physical_Zone', 13, 40), ('Physical_Zone', 2, 40),
+  ('HMIGeometryXCoordinate', 1, 6480000), ('HMIGeometryYCoordinate', 1, 1840000),
+  ('HMIGeometryXCoordinate', 9, 6480200), ('HMIGeometryYCoordinate', 9, 1840000),
+  ('HMIGeometryXCoordinate', 8, 6480200), ('HMIGeometryYCoordinate', 8, 1840100),
+  ('HMIGeometryXCoordinate', 10, 6480400), ('HMIGeometryYCoordinate', 10, 1840000),
+  ('HMIGeometryXCoordinate', 11, 6482400), ('HMIGeometryYCoordinate', 11, 1840000),
+  ('HMIGeometryXCoordinate', 7, 6482400), ('HMIGeometryYCoordinate', 7, 1839500),
+  ('HMIGeometryXCoordinate', 12, 6482400), ('HMIGeometryYCoordinate', 12, 1839000),
+  ('HMIGeometryXCoordinate', 13, 6483400), ('HMIGeometryYCoordinate', 13, 1839000),
+  ('HMIGeometryXCoordinate', 2, 6482400), ('HMIGeometryYCoordinate', 2, 1841500),
+  ('HMIGeometryXCoordinate', 30, 6482900), ('HMIGeometryYCoordinate', 30, 1839000),
+  ('Physical_NodeElevation', 1, 700), ('Physical_NodeElevation', 10, 700), ('Physical_NodeElevation', 11, 710),
+  ('Physical_NodeElevation', 12, 690), ('Physical_NodeElevation', 13, 695), ('Physical_NodeElevation', 2, 800),
+  ('Physical_NodeElevation', 7, 700), ('Physical_NodeElevation', 8, 700), ('Physical_NodeElevation', 9, 700),
+  ('Physical_NodeElevation', 30, 692),
+  ('Physical_TankBaseElevation', 2, 800), ('IdahoConventionalTankResults_CalculatedActiveTankVolume', 2, 293760),
+  ('OperatingRangeType', 2, 1), ('Physical_UseLowAlarm', 2, 1), ('Physical_UseHighAlarm', 2, 0),
+  ('Physical_TankMinimumElevation', 2, 800), ('Physical_TankMaximumElevation', 2, 820),
+  ('Physical_TankLowAlarmElevation', 2, 802), ('Physical_TankAlarmElevation', 2, 818),
+  ('Physical_TankMinimumLevel', 2, 0), ('Physical_TankMaximumLevel', 2, 20),
+  ('Physical_TankLowAlarmLevel', 2, 2), ('Physical_TankAlarmLevel', 2, 18),
+  ('HMITopologyDownstreamLinkID', 8, 20), ('HMITopologyDownstreamLinkID', 9, 20),
+  ('Physical_PumpStation', 8, 41), ('Physical_PumpStation', 9, 41), ('Physical_IsVariableSpeedPump', 8, 0),
+  ('Physical_ValveDiameter', 7, 8), ('Physical_ValveDiameter', 30, 8),
+  ('HMITopologyReferenceNodeLinkID', 30, 22), ('IsolationValveInitialSetting', 30, 0),
+  ('IdahoPipeLengthResults_PipeUnifiedLength', 20, 2000), ('IdahoPipeLengthResults_PipeUnifiedLength', 21, 1500),
+  ('IdahoPipeLengthResults_PipeUnifiedLength', 22, 1000), ('IdahoPipeLengthResults_PipeUnifiedLength', 23, 1200),
+  ('Physical_PipeDiameter', 20, 12), ('Physical_PipeDiameter', 21, 12), ('Physical_PipeDiameter', 22, 8), ('Physical_PipeDiameter', 23, 8),
+  ('IdahoMinorLossData_UnifiedMinorLossCoefficient', 20, 0), ('IdahoMinorLossData_UnifiedMinorLossCoefficient', 21, 0.5),
+  ('IdahoMinorLossData_UnifiedMinorLossCoefficient', 22, 0), ('IdahoMinorLossData_UnifiedMinorLossCoefficient', 23, 0),
+  ('HMITopologyStartNodeID', 20, 10), ('HMITopologyStopNodeID', 20, 11), ('HMITopologyStartNodeID', 21, 11), ('HMITopologyStopNodeID', 21, 2),
+  ('HMITopologyStartNodeID', 22, 12), ('HMITopologyStopNodeID', 22, 13), ('HMITopologyStartNodeID', 23, 10), ('HMITopologyStopNodeID', 23, 2),
+  ('Physical_HazenWilliamsC', 20, 100), ('Physical_HazenWilliamsC', 21, 100), ('Physical_HazenWilliamsC', 22, 100), ('Physical_HazenWilliamsC', 23, 100);
+
+-- Calculation options (ID 100) and the scenario's summary results (scenario 1).
+INSERT INTO FieldValues VALUES
+  ('CalculationType', 100, 1), ('OverrideReportingTimeStep', 100, 0), ('EpsType_HydraulicTimeStep', 100, 1.0),
+  ('FrictionMethod', 100, 0),
+  ('EpaSummaryStatus', 1, 0), ('HmiScenarioResultRecord_SummaryIsBalanced', 1, 1),
+  ('HmiScenarioResultRecord_SummaryFlowSupplied', 1, 1562.5), ('HmiScenarioResultRecord_SummaryFlowDemanded', 1, 400),
+  ('HmiScenarioResultRecord_SummaryFlowStored', 1, 1162.5);
