@@ -67,11 +67,8 @@ namespace Syrofen.DataIntegration
 
         protected DataExchangeContextBase(ActionLogger logger, IConfigurationReader configurationReader)
         {
-            Logger = logger;
             ConfigurationReader = configurationReader;
         }
-
-        protected ActionLogger Logger { get; private set; }
 
         protected IConfigurationReader ConfigurationReader { get; private set; }
 
@@ -113,12 +110,9 @@ namespace Syrofen.DataIntegration
     {
         protected DataExchangeItemBase(ActionLogger logger, object elementIdentifier, DataExchangeContextBase dataExchangeContext)
         {
-            Logger = logger;
             ElementIdentifier = elementIdentifier;
             DataExchangeContext = dataExchangeContext;
         }
-
-        protected ActionLogger Logger { get; private set; }
 
         public object ElementIdentifier { get; private set; }
 
@@ -129,11 +123,8 @@ namespace Syrofen.DataIntegration
     {
         protected DataExchangeAllItemsBase(ActionLogger logger, DataExchangeContextBase dataExchangeContext)
         {
-            Logger = logger;
             DataExchangeContext = dataExchangeContext;
         }
-
-        protected ActionLogger Logger { get; private set; }
 
         public DataExchangeContextBase DataExchangeContext { get; private set; }
     }
