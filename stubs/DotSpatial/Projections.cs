@@ -21,7 +21,7 @@ namespace DotSpatial.Projections
         /// <summary>
         /// The PROJ definition of the coordinate system; null for a new, empty projection.
         /// </summary>
-        public string Definition { get; private set; }
+        internal string Definition { get; private set; }
 
         public static ProjectionInfo FromAuthorityCode(string authority, int code)
         {

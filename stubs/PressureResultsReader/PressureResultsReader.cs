@@ -144,7 +144,7 @@ namespace Syrofen.Calculations.Pressure.ResultsReader
         /// <summary>
         /// The index of the report period at that time, or -1 when it is not a report period.
         /// </summary>
-        public int GetTimeStepIndex(int timeInSeconds)
+        private int GetTimeStepIndex(int timeInSeconds)
         {
             return Array.IndexOf(TimeSteps, timeInSeconds);
         }
