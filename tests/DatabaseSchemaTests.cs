@@ -48,6 +48,8 @@ namespace Syrofen.DataIntegration.Water.Tests
             Assert.Equal("ElementsPoint", m_database.Scalar(
                 "SELECT u.table_name FROM information_schema.referential_constraints r JOIN information_schema.constraint_column_usage u ON u.constraint_name = r.unique_constraint_name " +
                 "WHERE r.constraint_name = 'FK_ElementsTank_ElementsPointKey'"));
+            Assert.Equal("Uploads", m_database.Scalar("SELECT u.table_name FROM information_schema.referential_constraints r JOIN information_schema.constraint_column_usage u " +
+                "ON u.constraint_name = r.unique_constraint_name WHERE r.constraint_name = 'FK_ResultsTimesteps_Uploads_RelatedUploadKey'"));
             Assert.Equal("2.0", m_database.Scalar("SELECT \"SchemaVersion\" FROM \"SchemaInfo\""));
             Assert.Contains("Update Database Schema", run.Log);
 

@@ -72,7 +72,8 @@ namespace Syrofen.DataIntegration.Water.Tests
             Assert.Equal(new object[] { "Hydrant", "H-13", "Zone North", 695 * 0.3048 }, m_database.Query("SELECT e.\"ElementType\", e.\"Label\", e.\"Zone\", p.\"Elevation\" FROM \"ElementsHydrant\" h " +
                 "JOIN \"ElementsPoint\" p ON p.\"ElementsPointKey\" = h.\"ElementsPointKey\" JOIN \"Elements\" e ON e.\"ElementsKey\" = p.\"ElementsKey\"").Single());
             Assert.Equal(new object[] { "Station A", true }, m_database.Query("SELECT \"PumpStation\", \"IsVariableSpeed\" FROM \"ElementsPump\" ORDER BY \"ElementsPumpKey\" DESC").First());
-            Assert.Equal(new object[] { "Open", 22 }, m_database.Query("SELECT \"InitialSetting\", \"AssociatedPipeID\" FROM \"ElementsIsolationValve\"").Single());
+            Assert.Equal(new object[] { "Open", 22 }, m_database.Query("SELECT \"InitialSetting\", \"AssociatedPipeID\" FROM \"ElementsIsolationValve\" WHERE \"IsOperable\" IS NOT NULL").Single());
+            Assert.Equal(new object[] { "10", "11" }, m_database.Query("SELECT \"StartNodeID\", \"StopNodeID\" FROM \"ElementsPipe\" ORDER BY \"ElementsPipeKey\"").First());
 
             object[] position = m_database.Query("SELECT p.\"Latitude\", p.\"Longitude\" FROM \"ElementsPoint\" p JOIN \"Elements\" e ON e.\"ElementsKey\" = p.\"ElementsKey\" WHERE e.\"ElementID\" = 10").Single();
             Assert.InRange((double)position[0], 33.9, 34.2);
@@ -128,6 +129,18 @@ namespace Syrofen.DataIntegration.Water.Tests
             Assert.Equal(2L, Count("Uploads"));
         }
 
+        [Fact]
+        public void AnUploadThatMeetsAnotherAfterItsInsertClosesItsOwnRow()
+        {
+            string model = TestDatabase.Model();
+            Assert.True(Upload(model).Result);
+            m_database.Scalar("CREATE FUNCTION other_upload() RETURNS trigger AS $$ BEGIN INSERT INTO \"Uploads\" (\"UploadLabel\") VALUES ('other'); RETURN NEW; END $$ LANGUAGE plpgsql; " +
+                "CREATE TRIGGER other_upload AFTER INSERT ON \"Uploads\" FOR EACH ROW WHEN (NEW.\"UploadLabel\" <> 'other') EXECUTE FUNCTION other_upload()");
+
+            Assert.False(Upload(model, "EnableRollbacks=false").Result);
+            Assert.Equal("other", m_database.Scalar("SELECT string_agg(\"UploadLabel\", ',') FROM \"Uploads\" WHERE \"UploadStopDatetime\" IS NULL"));
+        }
+
         [Theory]
         [InlineData("true", 0L)]
         [InlineData("false", 14L)]
@@ -146,6 +159,7 @@ namespace Syrofen.DataIntegration.Water.Tests
         {
             Assert.Throws<FileNotFoundException>(() => Upload(TestDatabase.Model(), "ScenarioID=2"));
             Assert.Equal(0L, Count("Uploads"));
+            Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "Bentley", "WaterGEMS", "SQL", "model.wtg")));
         }
     }
 }

@@ -56,19 +56,19 @@ namespace Syrofen.DataIntegration.Water.ToDatabase
 
 		public override bool DoDataExchange(Object dataExchangeContext)
 		{
-			// A false return here can come after the data source was already opened, because a
-			// scenario without results returns false without closing anything.
-			if (!OpenProject())
-				return false;
-
 			try
 			{
+				// A false return here can come after the data source was already opened, because a
+				// scenario without results returns false; the finally block still closes it.
+				if (!OpenProject())
+					return false;
+
 				return WriteDatabaseResults();
 			}
 			finally
 			{
-				// Runs even when WriteDatabaseResults throws, so the temporary copies are removed
-				// and the results reader released.
+				// Runs even when OpenProject or WriteDatabaseResults throws, so the temporary
+				// copies are removed and the data source and results reader released.
 				CloseProject();
 			}
 		}
@@ -216,18 +216,17 @@ namespace Syrofen.DataIntegration.Water.ToDatabase
 		}
 
 		/// <summary>
-		/// Every step assumes OpenProject ran to completion; a null DataSource or ResultsReader
-		/// here throws.
+		/// Also runs after OpenProject stopped part way, so each step skips what was never opened.
 		/// </summary>
 		protected void CloseProject(bool useTempFiles = true)
 		{
-			(DomainDataSet.NumericalEngine("EpaNetEngine").ResultDataConnection as WaterResultDataConnection).Close(ScenarioID);
+			(DomainDataSet?.NumericalEngine("EpaNetEngine").ResultDataConnection as WaterResultDataConnection)?.Close(ScenarioID);
 
-			DataSource.Close();
-			DataSource.Dispose();
+			DataSource?.Close();
+			DataSource?.Dispose();
 			DataSource = null;
 
-			ResultsReader.Close();
+			ResultsReader?.Close();
 
 			if (useTempFiles)
 			{

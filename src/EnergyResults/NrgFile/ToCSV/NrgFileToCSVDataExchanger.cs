@@ -33,14 +33,13 @@ namespace Syrofen.DataIntegration.Water.EnergyResults.NrgFile.ToCSV
     /// <see cref="IDataExchanger.BeforeDoDataExchange(object)"/>
     public override bool BeforeDoDataExchange(object dataExchangeContext)
     {
-      // The pressure file is checked first so the export stops before the base class does any work
-      // when it is missing.
-      if(!ValidatePressureResultsFileName(dataExchangeContext))
+      // The energy file is checked first, because the pressure file's name is derived from it.
+      if(!base.BeforeDoDataExchange(dataExchangeContext))
       {
         return false;
       }
 
-      return base.BeforeDoDataExchange(dataExchangeContext);
+      return ValidatePressureResultsFileName(dataExchangeContext);
     }
 
     #region DataExchangeToCSVBase implementations

@@ -153,11 +153,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
         public const String ElementsIsolationValve_AssociatedPipeID = "AssociatedPipeID";
         public const String ElementsIsolationValve_InitialSetting  = "InitialSetting";
         public const String ElementsIsolationValve_Diameter        = "Diameter";
-        /// <summary>
-        /// This constant has the same column text as ElementsPump_IsVariableSpeed, so whatever is
-        /// written through it lands in a column named IsVariableSpeed.
-        /// </summary>
-        public const String ElementsIsolationValve_IsOperable      = "IsVariableSpeed";
+        public const String ElementsIsolationValve_IsOperable      = "IsOperable";
         
         public const String ElementsPipe_PrimaryKey       = "ElementsPipeKey";
         /// <summary>

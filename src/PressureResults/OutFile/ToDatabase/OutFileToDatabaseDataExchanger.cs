@@ -530,13 +530,14 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
 
 			// This second check runs after this upload's own row has been inserted. A count above
 			// 1 means another upload started between the first check and the insert, so this one
-			// backs out with -1.
+			// closes its own row and backs out with -1.
 			if (!shouldForceDebug && NumUploadsInProgress(uploadsTable) > 1)
 			{
 				if (Logger != null)
 				{
 					Logger.WriteMessage(Support.OOP.Logging.OutputLevel.Error, TextManager.Current["hdi_LogMessage_AnotherUploadInProgress"]);
 				}
+				UploadID = newUploadId;
 				CompleteUpload();
 				return -1;
 			}
@@ -1352,7 +1353,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
 				targetColumn: "Diameter",
 				outputDataSet: OutputDataSet
 			).GetFieldValues());
-            valueFields.Add("IsVariableSpeed", new SourceFieldManager(
+            valueFields.Add("IsOperable", new SourceFieldManager(
                 DomainDataSet,
                 isolationValveType,
                 isolationValveIds,

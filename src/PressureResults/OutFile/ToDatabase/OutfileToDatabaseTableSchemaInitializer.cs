@@ -6,7 +6,8 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
 {
 	/// <summary>
 	/// Builds the table layout for exporting simulation results. Uploads is the root table. Units
-	/// and Elements each point to Uploads through UploadsKey. ElementsPoint and ElementsPipe point
+	/// and Elements each point to Uploads through UploadsKey, and ResultsTimesteps through
+	/// Uploads_RelatedUploadKey. ElementsPoint and ElementsPipe point
 	/// to Elements through ElementsKey. The junction, hydrant, reservoir, tank, pump, valve and
 	/// isolation valve tables each point to ElementsPoint through ElementsPointKey. Each Results
 	/// table points to its matching Elements sub-table and to ResultsTimesteps, so one results row
@@ -303,7 +304,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
 								{ "AssociatedPipeID", DatabaseSchemaDataType.Guid },
 								{ "InitialSetting", DatabaseSchemaDataType.Varachar },
 								{ "Diameter", DatabaseSchemaDataType.Float },
-								{ "IsVariableSpeed", DatabaseSchemaDataType.Bit }
+								{ "IsOperable", DatabaseSchemaDataType.Bit }
 							},
 							PrimaryKeyColumnName = "ElementsIsolationValveKey",
 							ForeignKeys = new SortedDictionary<string, DatabaseSchemaForeignKey>()
@@ -328,7 +329,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
 								{ "Diameter", DatabaseSchemaDataType.Float },
 								{ "Roughness", DatabaseSchemaDataType.Float },
 								{ "MinorLossCoefficient", DatabaseSchemaDataType.Float },
-								{ "StartNodeID", DatabaseSchemaDataType.Float },
+								{ "StartNodeID", DatabaseSchemaDataType.Varachar },
 								{ "StopNodeID", DatabaseSchemaDataType.Varachar },
 							},
 							PrimaryKeyColumnName = "ElementsPipeKey",
@@ -356,6 +357,13 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
 							PrimaryKeyColumnName = "ResultsTimestepsKey",
 							ForeignKeys = new SortedDictionary<string, DatabaseSchemaForeignKey>()
 							{
+								{ "Uploads_RelatedUploadKey",
+									new DatabaseSchemaForeignKey()
+									{
+										ColumnName = "Uploads_RelatedUploadKey",
+										ReferenceTableName = "Uploads",
+									}
+								},
 							},
 						}
 					},
