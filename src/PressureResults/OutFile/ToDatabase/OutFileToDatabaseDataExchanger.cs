@@ -890,15 +890,15 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
         {
             // This element type is not time variant. Just write the fields that make it unique.
             DataTable hydrantsTable = OutputDataSet.Tables["ElementsHydrant"];
-            IDomainElementType junctionDomainType = DomainDataSet.DomainDataSetType().DomainElementType((Int32)DomainElementType.HYDRANT);
-            HmIDCollection junctionDomainIds = GetElementIDCollection(junctionDomainType);
+            IDomainElementType hydrantDomainType = DomainDataSet.DomainDataSetType().DomainElementType((Int32)DomainElementType.HYDRANT);
+            HmIDCollection hydrantDomainIds = GetElementIDCollection(hydrantDomainType);
 
             HydrantTableIdentities = ProcessTimeInvariantTable(hydrantsTable,
-                                                               junctionDomainIds,
+                                                               hydrantDomainIds,
                                                                HydrantTableIdentities,
                                                                "ElementsPoint",
                                                                PointTableIdentities,
-                                                               junctionDomainType);
+                                                               hydrantDomainType);
         }
 
         /// <summary>
@@ -908,15 +908,15 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
         {
             // This element type is not time variant. Just write the fields that make it unique.
             DataTable reservoirsTable = OutputDataSet.Tables["ElementsReservoir"];
-            IDomainElementType junctionDomainType = DomainDataSet.DomainDataSetType().DomainElementType((Int32)DomainElementType.RESERVOIR);
-            HmIDCollection junctionDomainIds = GetElementIDCollection(junctionDomainType);
+            IDomainElementType reservoirDomainType = DomainDataSet.DomainDataSetType().DomainElementType((Int32)DomainElementType.RESERVOIR);
+            HmIDCollection reservoirDomainIds = GetElementIDCollection(reservoirDomainType);
 
             ReservoirTableIdentities = ProcessTimeInvariantTable(reservoirsTable,
-                                                                 junctionDomainIds,
+                                                                 reservoirDomainIds,
                                                                  ReservoirTableIdentities,
                                                                  "ElementsPoint",
                                                                  PointTableIdentities,
-                                                                 junctionDomainType);
+                                                                 reservoirDomainType);
         }
 
         /// <summary>
@@ -1193,7 +1193,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
                 DomainElementType.PUMPTYPE1
             });
 
-            IDictionary zoneManagerIds = DomainDataSet.DomainElementManager((Int32)DomainElementType.PUMP_STATION).ModelingElementField("Label").GetValues();
+            IDictionary pumpStationManagerIds = DomainDataSet.DomainElementManager((Int32)DomainElementType.PUMP_STATION).ModelingElementField("Label").GetValues();
 
             foreach (var anElementType in pumpElementTypes)
             {
@@ -1236,7 +1236,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
                     // lookup read above. A null id stays null.
                     if (pumpStationValues[id] != null)
                     {
-                        pumpStationValues[id] = zoneManagerIds[pumpStationValues[id]];
+                        pumpStationValues[id] = pumpStationManagerIds[pumpStationValues[id]];
                     }
                 }
                 valueFields.Add("PumpStation", pumpStationValues);
@@ -1286,7 +1286,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
         private void WriteValveElements()
         {
             // Unfortunately, we have to call out the various Valve Elements specifically, since none should include the Isolation Valves: prv, fcv, psv,
-            // tcv, pbs, and gpv.
+            // tcv, pbv, and gpv.
             DataTable valveElementsTable = OutputDataSet.Tables["ElementsValve"];
             var valveElementTypes = new List<DomainElementType>(new[]
             {
@@ -2221,7 +2221,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
         {
             DataTable resultTable = OutputDataSet.Tables["ResultsValve"];
             // Unfortunately, we have to call out the various Valve Elements specifically, since none should include the Isolation Valves: prv, fcv, psv,
-            // tcv, pbs, and gpv.
+            // tcv, pbv, and gpv.
             var valveElementTypes = new List<DomainElementType>(new[]
             {
                 DomainElementType.PRV,
@@ -2636,7 +2636,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
         }
 
         /// <summary>
-        /// Converts the values for a Pump Status into strings for set at filePath EpaNetEngine.cs version 8.
+        /// Converts the values for a Pump Status into strings, as set in EpaNetEngine.cs version 8.
         /// </summary>
         private IDictionary ConvertPumpStatusResult(IDictionary results, HmIDCollection elementIds)
         {
@@ -2658,7 +2658,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
         }
 
         /// <summary>
-        /// Converts the values for a Valve Status into strings for set at filePath EpaNetEngine.cs version 8.
+        /// Converts the values for a Valve Status into strings, as set in EpaNetEngine.cs version 8.
         /// </summary>
         private IDictionary ConvertValveStatusResult(IDictionary results, HmIDCollection elementIds)
         {
