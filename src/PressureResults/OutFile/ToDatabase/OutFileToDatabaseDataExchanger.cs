@@ -974,7 +974,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
                 targetColumn: "",
                 outputDataSet: null
             ).GetFieldValues();
-            IDictionary minLevelUsed = new SourceFieldManager(
+            IDictionary lowAlarmUsed = new SourceFieldManager(
                 DomainDataSet,
                 tankDomainType,
                 tankDomainIds,
@@ -988,7 +988,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
                 targetColumn: "",
                 outputDataSet: null
             ).GetFieldValues();
-            IDictionary maxLevelUsed = new SourceFieldManager(
+            IDictionary highAlarmUsed = new SourceFieldManager(
                 DomainDataSet,
                 tankDomainType,
                 tankDomainIds,
@@ -1112,7 +1112,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
             {
                 // When the alarm is not used, the tank's entry is removed, so its
                 // LowAlarmElevation column stays empty.
-                if ((Boolean)minLevelUsed[tankID])
+                if ((Boolean)lowAlarmUsed[tankID])
                 {
                     if ((OperatingRangeTypeEnum)operatingRangOption[tankID] == OperatingRangeTypeEnum.HGL)
                     {
@@ -1157,7 +1157,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
             {
                 // When the high alarm is not used, the entry is removed, so HighAlarmElevation
                 // stays empty.
-                if ((Boolean)maxLevelUsed[tankID])
+                if ((Boolean)highAlarmUsed[tankID])
                 {
                     if ((OperatingRangeTypeEnum)operatingRangOption[tankID] == OperatingRangeTypeEnum.HGL)
                     {
