@@ -35,7 +35,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
             set { m_presentationUnits = value; }
         }
 
-        private IField m_Field
+        private IField Field
         {
             get { return m_field; }
             set { m_field = value; }
@@ -109,8 +109,8 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
         private void SetField(IDomainElementType  elementType,
                               Boolean isResult, 
                               Boolean isUnitized, 
-                              String fieldParameter1, 
-                              String fieldParameter2)
+                              String fieldName, 
+                              String fieldCategoryName)
         {
             IDomainElementManager elementManager = DomainDataSet.DomainElementManager(elementType.Id);
 
@@ -118,23 +118,23 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
             // empty second parameter picks the single-name lookup.
             if (isResult)
             {
-                  m_field = elementManager.ResultField(fieldParameter1, fieldParameter2);
+                  m_field = elementManager.ResultField(fieldName, fieldCategoryName);
             }
-            else if (fieldParameter2 == string.Empty)
+            else if (fieldCategoryName == string.Empty)
             {
-                  m_field = elementManager.DomainElementField(fieldParameter1);
+                  m_field = elementManager.DomainElementField(fieldName);
             }
             else
             {
                 
-                m_field = elementManager.DomainElementField(fieldParameter1, fieldParameter2);
+                m_field = elementManager.DomainElementField(fieldName, fieldCategoryName);
             }
 
             // Sets the working unit to the display unit of the field's formatter, so the values
             // returned match the unit recorded in the Units table.
             if (isUnitized)
             {
-                ((IUnitizedField)m_Field).WorkingUnitIndex = UnitConversionManager.Current.UnitIndexFor(PresentationUnits.GetDisplayUnitFor(( m_field as IDomainField).FieldType.NumericFormatterName));
+                ((IUnitizedField)Field).WorkingUnitIndex = UnitConversionManager.Current.UnitIndexFor(PresentationUnits.GetDisplayUnitFor(( m_field as IDomainField).FieldType.NumericFormatterName));
             }
         }
 
@@ -142,7 +142,7 @@ namespace Syrofen.DataIntegration.Water.PressureResults.OutFile.ToDatabase
 
         public IDictionary GetFieldValues()
         {
-            return m_Field.GetValues(ElementIds);
+            return Field.GetValues(ElementIds);
         }
 
         /// <summary>
