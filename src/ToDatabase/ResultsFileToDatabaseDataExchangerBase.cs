@@ -39,11 +39,11 @@ namespace Syrofen.DataIntegration.Water.ToDatabase
 			if (!base.BeforeDoDataExchange(dataExchangeContext))
 				return false;
 
-			string[] messageParams = (string[])dataExchangeContext;
+			string[] commandLineArgs = (string[])dataExchangeContext;
 			// Both arguments are registered as optional here so MissingRequiredCommandKey does not
 			// reject them; presence and range are checked in ValidateDataExchangeSource.
-			CommandLineArguments["WTG_FILE"] = new CommandLineArgument(Syrofen.Support.Support.TextManager.Current["hdi_CommandLineKey_InputFile"], false, String.Empty, messageParams);
-			CommandLineArguments["SCENARIO_ID"] = new CommandLineArgument(Syrofen.Support.Support.TextManager.Current["hdi_CommandLineKey_ScenarioID"], false, -1, messageParams);
+			CommandLineArguments["WTG_FILE"] = new CommandLineArgument(Syrofen.Support.Support.TextManager.Current["hdi_CommandLineKey_InputFile"], false, String.Empty, commandLineArgs);
+			CommandLineArguments["SCENARIO_ID"] = new CommandLineArgument(Syrofen.Support.Support.TextManager.Current["hdi_CommandLineKey_ScenarioID"], false, -1, commandLineArgs);
 
 			if (MissingRequiredCommandKey())
 				return false;
@@ -134,7 +134,7 @@ namespace Syrofen.DataIntegration.Water.ToDatabase
 		/// </summary>
 		protected bool OpenProject(bool useTempFiles = true)
 		{
-			string wtgFileName = ((DirectoryPath)OriginalWtgFilepath).GetFullPath();
+			string wtgFileName = OriginalWtgFilepath.GetFullPath();
 			string dbFilePath = wtgFileName + ".sqlite";
 			string resultsFilePath = wtgFileName + string.Format("_1_{0}.out", ScenarioID.ToString());
 			string qualityResultsFilePath = wtgFileName + string.Format("_1_{0}.wq", ScenarioID.ToString());
@@ -230,7 +230,7 @@ namespace Syrofen.DataIntegration.Water.ToDatabase
 
 			if (useTempFiles)
 			{
-				string wtgFileName = ((DirectoryPath)TempWtgFilepath).GetFullPath();
+				string wtgFileName = TempWtgFilepath.GetFullPath();
 				string dbFilePath = wtgFileName + ".sqlite";
 				string resultsFilePath = wtgFileName + string.Format("_1_{0}.out", ScenarioID.ToString());
 				string qualityResultsFilePath = wtgFileName + string.Format("_1_{0}.wq", ScenarioID.ToString());
