@@ -47,7 +47,7 @@ namespace Syrofen.DataIntegration.Water.ToCSV
             if (elementIDs.Length == 0)
             {
                 if (Logger != null)
-                    Logger.WriteMessage(OutputLevel.Info, Syrofen.Support.Support.TextManager.Current["hdiw_LogMessage_UnknownResultsField", (dataExchangeContext).FieldName, ""]);
+                    Logger.WriteMessage(OutputLevel.Info, Syrofen.Support.Support.TextManager.Current["hdiw_LogMessage_UnknownResultsField", dataExchangeContext.FieldName, ""]);
 
                 return false;
             }
@@ -102,9 +102,7 @@ namespace Syrofen.DataIntegration.Water.ToCSV
                         {
                             string convertedResultString = ToStringLibrary.DoubleToFixedPointDecimal(valuesForTime[i] * dataExchangeContext.UnitConversionFactor, dataExchangeContext.ExchangePrecision, false);
 
-                            string lineOfResultsToWrite = string.Empty;
-
-                            lineOfResultsToWrite = elementIDs[i] + "," + offsetTimeStamp + "," + convertedResultString + tagLine;
+                            string lineOfResultsToWrite = elementIDs[i] + "," + offsetTimeStamp + "," + convertedResultString + tagLine;
 
                             StreamWriter.WriteLine(lineOfResultsToWrite);
                             writtenResults++;

@@ -100,7 +100,7 @@ namespace Syrofen.DataIntegration.Water.ToCSV
                         string offsetTimeStamp = Support.SupportLibrary.GetOffsetTimeStampFromTimeInSeconds(netSimulationResultsDataExchangeItem.GetAlignedTimeInSeconds(timeStep, startDateTimeInTicks), startDateTimeInTicks, toCSVOptions.TimeStampFormatString);
                         string convertedResultString = ToStringLibrary.DoubleToFixedPointDecimal(value, dataExchangeContext.ExchangePrecision, false);
 
-                        string lineOfResultsToWrite = string.Empty;
+                        string lineOfResultsToWrite;
 
                         // Batch mode is tested first, so tags are ignored in batch even when they
                         // are enabled.

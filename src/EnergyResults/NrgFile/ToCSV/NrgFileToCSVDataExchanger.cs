@@ -226,7 +226,7 @@ namespace Syrofen.DataIntegration.Water.EnergyResults.NrgFile.ToCSV
 
     #endregion
 
-    #region Properites
+    #region Properties
     public override string SourceFileInvalidPathMessageKey
     {
       get
